@@ -91,8 +91,8 @@ public partial class MainWindow : Window
                         StatusText.Text = $"処理中のファイル {i + 1} of {mp4Files.Length}";
                         await Task.Delay(100);
 
-                        // The output name swaps ".mp4" for ".mpeg", so clip.mp4 becomes clip.mpeg.
-                        string Arguments = $"-i \"{filePath}\" -target ntsc-dvd -vcodec mpeg2video  -s 720x480 \"{filePath.Replace(".mp4", ".mpeg")}\"";
+                        // The output name swaps the extension for ".mpeg", so clip.MP4 becomes clip.mpeg.
+                        string Arguments = $"-i \"{filePath}\" -target ntsc-dvd -vcodec mpeg2video  -s 720x480 \"{System.IO.Path.ChangeExtension(filePath, ".mpeg")}\"";
                         // This relative path resolves against the current working directory.
                         string ffmpeg = System.IO.Path.Combine(@"ffmpeg.exe");
                         if (System.IO.File.Exists(ffmpeg))
