@@ -58,10 +58,10 @@ public partial class MainWindow : Window
                     // Yielding lets the ListBox build item containers. Items without a container
                     // come back null below and are not highlighted.
                     await Task.Delay(100);
-                    //mpeg拡張子のファイルがあれば削除する。
-                    string[] mpegFiles = Directory.GetFiles(folderPath, "*.mpeg", SearchOption.TopDirectoryOnly);
-                    // Every .mpeg in the folder is deleted, not just outputs that match the listed
-                    // MP4s.
+                    //変換先のmpegファイルがあれば削除する。
+                    string[] mpegFiles = mp4Files.Select(f => System.IO.Path.ChangeExtension(f, ".mpeg")).Where(File.Exists).ToArray();
+                    // Only the outputs of the listed MP4s are deleted; other .mpeg files in the
+                    // folder stay.
                     if (mpegFiles.Any())
                     {
                         foreach (string file in mpegFiles)
