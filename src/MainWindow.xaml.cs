@@ -73,6 +73,7 @@ public partial class MainWindow : Window
                     ProgressBar.Maximum = mp4Files.Length;
                     ProgressBar.Value = 0;
                     StatusText.Text = "処理中です...";
+                    bool failed = false;
                     // The item count equals mp4Files.Length because the list shows that same
                     // array.
                     for (int i = 0; i < Mp4FileListBox.Items.Count; i++)
@@ -107,19 +108,22 @@ public partial class MainWindow : Window
                                 p.Start();
                                 // Waiting here runs one ffmpeg process at a time, in list order.
                                 await p.WaitForExitAsync();
+                                failed |= p.ExitCode != 0;
                             }
                             catch(Exception ex)
                             {
                                 MessageBox.Show("Failed to open ffmpeg: " + ex.Message);
+                                failed = true;
                             }
                         }
                         else
                         {
                             // The loop keeps going, so this message appears once per file.
                             MessageBox.Show("ffmpegが見つかりません。");
+                            failed = true;
                         }
                     }
-                    MessageBox.Show("動画作成が完了しました。");
+                    MessageBox.Show(failed ? "動画作成に失敗したファイルがあります。" : "動画作成が完了しました。");
                 }
                 else
                 {
