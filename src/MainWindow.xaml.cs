@@ -100,7 +100,7 @@ public partial class MainWindow : Window
                         {
                             try
                             {
-                                System.Diagnostics.Process p = new System.Diagnostics.Process();
+                                using System.Diagnostics.Process p = new System.Diagnostics.Process();
                                 p.StartInfo.FileName = ffmpeg;
                                 p.StartInfo.Arguments = Arguments;
                                 p.StartInfo.UseShellExecute = false;
