@@ -25,7 +25,7 @@ public partial class MainWindow : Window
     /// The key prompt appears only while no key is saved. Cancelling, or closing without a saved
     /// key, shuts the whole application down.
     /// </summary>
-    private async void FileName_Click(object sender, RoutedEventArgs e)
+    private async void SelectFolderButton_Click(object sender, RoutedEventArgs e)
     {
         if (Properties.Settings.Default.License == "")
         {
