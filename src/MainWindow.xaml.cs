@@ -93,7 +93,7 @@ public partial class MainWindow : Window
                         await Task.Delay(100);
 
                         // The output name swaps the extension for ".mpeg", so clip.MP4 becomes clip.mpeg.
-                        string Arguments = $"-i \"{filePath}\" -target ntsc-dvd -vcodec mpeg2video  -s 720x480 \"{System.IO.Path.ChangeExtension(filePath, ".mpeg")}\"";
+                        string arguments = $"-i \"{filePath}\" -target ntsc-dvd -vcodec mpeg2video  -s 720x480 \"{System.IO.Path.ChangeExtension(filePath, ".mpeg")}\"";
                         // This relative path resolves against the current working directory.
                         string ffmpeg = System.IO.Path.Combine(@"ffmpeg.exe");
                         if (System.IO.File.Exists(ffmpeg))
@@ -102,7 +102,7 @@ public partial class MainWindow : Window
                             {
                                 using System.Diagnostics.Process p = new System.Diagnostics.Process();
                                 p.StartInfo.FileName = ffmpeg;
-                                p.StartInfo.Arguments = Arguments;
+                                p.StartInfo.Arguments = arguments;
                                 p.StartInfo.UseShellExecute = false;
                                 p.StartInfo.CreateNoWindow = true;
                                 p.Start();
