@@ -95,7 +95,7 @@ public partial class MainWindow : Window
                         // The output name swaps the extension for ".mpeg", so clip.MP4 becomes clip.mpeg.
                         string arguments = $"-i \"{filePath}\" -target ntsc-dvd -vcodec mpeg2video  -s 720x480 \"{System.IO.Path.ChangeExtension(filePath, ".mpeg")}\"";
                         // This relative path resolves against the current working directory.
-                        string ffmpeg = System.IO.Path.Combine(@"ffmpeg.exe");
+                        string ffmpeg = "ffmpeg.exe";
                         if (System.IO.File.Exists(ffmpeg))
                         {
                             try
